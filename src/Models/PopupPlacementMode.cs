@@ -1,0 +1,8 @@
+namespace CursorLang.Core.Models;
+
+public enum PopupPlacementMode
+{
+    AtCursor,
+    AtCaret,
+    FixedPoint,
+}
