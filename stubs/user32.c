@@ -124,6 +124,15 @@ static struct window *find_window(uintptr_t handle)
     return w;
 }
 
+/* A thread has one layout, which its windows hold; a thread with no window has the first one. */
+static uint16_t layout_of(pid_t thread)
+{
+    uint16_t layout = layouts[0];
+    for (struct window *w = windows; w; w = w->next)
+        if (w->thread == thread) layout = w->layout;
+    return layout;
+}
+
 /* A thread has one layout, so every window of the thread moves together. */
 static void switch_layout(struct window *target, intptr_t request)
 {
@@ -298,10 +307,7 @@ EXPORT void *CreateWindowExW(uint32_t exStyle, const uint16_t *className, const 
     pthread_mutex_lock(&lock);
     struct wclass *c = *find_class(className);
     pid_t thread = current_thread();
-    uint16_t layout = layouts[0];
-    for (struct window *w = windows; w; w = w->next)
-        if (w->thread == thread) layout = w->layout;
-    struct window *w = c ? create_window(thread, 0, c, layout) : NULL;
+    struct window *w = c ? create_window(thread, 0, c, layout_of(thread)) : NULL;
     pthread_mutex_unlock(&lock);
     return w ? (void *)w->handle : NULL;
 }
@@ -376,14 +382,10 @@ EXPORT uint32_t GetWindowThreadProcessId(void *handle, uint32_t *process)
     return (uint32_t)thread;
 }
 
-/* A thread with no window has the first installed layout. */
 EXPORT intptr_t GetKeyboardLayout(uint32_t thread)
 {
     pthread_mutex_lock(&lock);
-    pid_t wanted = thread ? (pid_t)thread : current_thread();
-    uint16_t layout = layouts[0];
-    for (struct window *w = windows; w; w = w->next)
-        if (w->thread == wanted) layout = w->layout;
+    uint16_t layout = layout_of(thread ? (pid_t)thread : current_thread());
     pthread_mutex_unlock(&lock);
     return (intptr_t)layout << 16 | layout;
 }
