@@ -99,7 +99,7 @@ internal sealed class LayoutPopupService : ILayoutPopupService, IDisposable
 
         var anchored = (AnchoredModeSettings)mode;
         // At the caret when the foreground window shows one, else at the cursor.
-        var anchor = _settings.PlacementMode == PopupPlacementMode.AtCaret && PopupWindowNative.TryGetCaret(out var caret)
+        var anchor = mode is CaretModeSettings && PopupWindowNative.TryGetCaret(out var caret)
             ? caret
             : PopupLayout.AsAnchor(cursor);
         return PopupLayout.NearAnchor(anchor, anchored.Side, PopupLayout.ToPixels(anchored.Offset, scale), width, height);
