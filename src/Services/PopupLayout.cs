@@ -69,6 +69,8 @@ internal static class PopupLayout
             ScreenPosition.TopLeft => (left, top),
             ScreenPosition.Top => (centreX, top),
             ScreenPosition.TopRight => (right, top),
+            ScreenPosition.Left => (left, centreY),
+            ScreenPosition.Right => (right, centreY),
             ScreenPosition.BottomLeft => (left, bottom),
             ScreenPosition.Bottom => (centreX, bottom),
             ScreenPosition.BottomRight => (right, bottom),

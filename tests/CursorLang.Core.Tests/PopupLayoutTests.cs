@@ -24,6 +24,8 @@ public sealed class PopupLayoutTests
     [InlineData(ScreenPosition.TopLeft, 16, 16)]
     [InlineData(ScreenPosition.BottomRight, 1704, 1024)]
     [InlineData(ScreenPosition.Centre, 860, 520)]
+    [InlineData(ScreenPosition.Left, 16, 520)]
+    [InlineData(ScreenPosition.Right, 1704, 520)]
     public void OnScreenPlacesOnTheWorkAreaInsideTheMargin(ScreenPosition position, int x, int y)
     {
         var point = PopupLayout.OnScreen(WorkArea, position, margin: 16, width: 200, height: 40);
