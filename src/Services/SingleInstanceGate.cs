@@ -51,7 +51,7 @@ public sealed class SingleInstanceGate(string nameSuffix) : IDisposable
             return false;
         }
         _activationWait = ThreadPool.RegisterWaitForSingleObject(
-            _activationRequest, OnActivationSignalled, null, -1, false);
+            _activationRequest, OnActivationSignalled, null, Timeout.Infinite, false);
         return true;
     }
 
