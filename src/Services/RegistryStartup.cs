@@ -94,6 +94,6 @@ internal sealed class RegistryStartup
         var executable = AgentExecutable.AgentPath;
         // Quoted so a path with spaces stays one argument; the flag lets the agent tell an
         // automatic launch from a manual one.
-        return string.IsNullOrEmpty(executable) ? null : $"\"{executable}\" --startup";
+        return string.IsNullOrEmpty(executable) ? null : $"\"{executable}\" {StartupLaunch.Argument}";
     }
 }
